@@ -63,10 +63,7 @@ internal static class Program
                 {
                     previewView = args[++i];
                     string[] allowedViews = new string[] { "Optimize", "Benchmark", "History", "Help", "System" };
-                    if (Array.FindIndex(allowedViews, delegate(string item)
-                    {
-                        return string.Equals(item, previewView, StringComparison.OrdinalIgnoreCase);
-                    }) < 0)
+                    if (Array.FindIndex(allowedViews, item => string.Equals(item, previewView, StringComparison.OrdinalIgnoreCase)) < 0)
                     {
                         throw new ArgumentException("Tela de prévia não reconhecida: " + previewView);
                     }
